@@ -173,8 +173,7 @@ namespace Shell.NET.TextTransform
             foreach (string fname in fnames) {
                 try {
                     m_processors.Add(
-                            domain.GetInstance(fname, className, new object[]{this}) 
-                                as Processor);
+                            (Processor)domain.GetInstance(fname, className, new object[]{this}));
                 }
                 catch (CodeCompilerException e) {
                     e.Write(StdErr);

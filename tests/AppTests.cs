@@ -94,8 +94,9 @@ namespace Shell.NET.TextTransform.Tests
             Assert.Equal(1, m_exitCode);
 
             Write("good.cs", Script("Main", "Line"));
+            Write("plain.cs", "public class Main { public Main(LR.App.CmdLineApp app) {} }\n");
             foreach (string[] args in new string[][] {new string[] {"-s", "missing.cs"},
-                    new string[] {"-s", "good.cs", "-c", "Nope"}}) {
+                    new string[] {"-s", "good.cs", "-c", "Nope"}, new string[] {"-s", "plain.cs"}}) {
                 Assert.Equal("", Run("a\n", args));
                 Assert.StartsWith("Exception occured: ", m_stdErr);
                 Assert.Equal(1, m_exitCode);
